@@ -1,0 +1,85 @@
+namespace UnmanagedEngineWrapper
+{
+    using System;
+    using System.Runtime.ExceptionServices;
+    using System.Runtime.InteropServices;
+    using global::ATVInterfacesVB;
+
+    public partial class AspenAircooledEngineWrapper : IEDREngine, IDisposable
+    {
+        private unsafe CAcolEngine* _engine;
+
+        public virtual unsafe void Execute(IEDRMonitor monitor)
+        {
+            ManagedMonitor monitor2 = null;
+            // The wrapper around the caller's monitor is disposed exactly once. The finally block
+            // disposes it if the native run throws; otherwise it is disposed after the run
+            // returns.
+            ManagedMonitor monitor3 = new ManagedMonitor(monitor);
+            bool flag = false;
+            try
+            {
+                monitor2 = monitor3;
+                NativeMethods.ExecuteAcol(this._engine);
+                flag = true;
+            }
+            finally
+            {
+                if (!flag)
+                {
+                    ((IDisposable) monitor2).Dispose();
+                }
+            }
+            ((IDisposable) monitor2).Dispose();
+        }
+
+        public virtual unsafe void Shutdown()
+        {
+            CAcolEngine* engine = this._engine;
+            // Shutdown does nothing when no native engine is held.
+            if (((engine != null) ? 1 : 0) != 0)
+            {
+                NativeMethods.ShutdownAcol(engine);
+            }
+        }
+
+        public virtual unsafe void ShutdownFeature(int myFeature)
+        {
+            NativeMethods.ShutdownFeatureAcol(this._engine, myFeature);
+        }
+
+        public virtual unsafe void Stop(int myReason)
+        {
+            NativeMethods.StopAcol(this._engine, myReason);
+        }
+
+        /// <summary>
+        /// This engine has no tube layout, so callers always get null.
+        /// </summary>
+        public virtual IEDRTubeLayout TubeLayout
+        {
+            get =>
+                null;
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        {
+            // True comes from the public Dispose; false takes the FinalizeEngine path.
+            if (A_0)
+            {
+                this.ReleaseEngine();
+            }
+            else
+            {
+                this.FinalizeEngine();
+            }
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,120 @@
+namespace UnmanagedEngineWrapper
+{
+    using System;
+    using System.Runtime.ExceptionServices;
+    using System.Runtime.InteropServices;
+    using global::ATVInterfacesVB;
+
+    public partial class AspenPlateFinEngineWrapper : IEDREngine, IDisposable
+    {
+        private unsafe CPlateFinEngine* _engine;
+
+        /// <summary>
+        /// Findex selects the native function. FInputData goes through ProcessInputValues into a
+        /// native store, and the accessor's result is returned as a variant.
+        /// </summary>
+        public virtual unsafe object EngineFunction(int Findex, object FInputData)
+        {
+            ArrayDataStore* storePtr;
+            // This allocates eight bytes of native memory for the store. It is deleted here only
+            // if VariantToNetStorage throws, because flag is still false then.
+            ArrayDataStore* store = (ArrayDataStore*) NativeMethods.@new(8UL);
+            bool flag = false;
+            try
+            {
+                if (((store != null) ? 1 : 0) != 0)
+                {
+                    storePtr = NativeMethods.VariantToNetStorage(store);
+                    flag = true;
+                }
+                else
+                {
+                    // If the allocation returned null, a null store is passed on to
+                    // ProcessInputValues and the accessor.
+                    storePtr = null;
+                    flag = true;
+                }
+            }
+            finally
+            {
+                if (!flag)
+                {
+                    NativeMethods.delete((void*) store, 8UL);
+                }
+            }
+            NativeMethods.ProcessInputValues(storePtr, FInputData);
+            return NativeMethods.ArrayToVariant((ArrayDataStore*) NativeMethods.PlateFinEngineFuncAccessor(this._engine, Findex, storePtr));
+        }
+
+        public virtual unsafe void Execute(IEDRMonitor monitor)
+        {
+            ManagedMonitor monitor2 = null;
+            // The monitor wrapper is disposed once, whether the native run returns or throws.
+            ManagedMonitor monitor3 = new ManagedMonitor(monitor);
+            bool flag = false;
+            try
+            {
+                monitor2 = monitor3;
+                NativeMethods.ExecutePlateFinEngine(this._engine);
+                flag = true;
+            }
+            finally
+            {
+                if (!flag)
+                {
+                    ((IDisposable) monitor2).Dispose();
+                }
+            }
+            ((IDisposable) monitor2).Dispose();
+        }
+
+        public virtual unsafe void Shutdown()
+        {
+            // Shutdown is skipped when the engine pointer is null.
+            CPlateFinEngine* engine = this._engine;
+            if (((engine != null) ? 1 : 0) != 0)
+            {
+                NativeMethods.ShutdownPlateFinEngine(engine);
+            }
+        }
+
+        public virtual unsafe void ShutdownFeature(int myFeature)
+        {
+            NativeMethods.ShutdownFeaturePlateFinEngine(this._engine, myFeature);
+        }
+
+        public virtual unsafe void Stop(int myReason)
+        {
+            NativeMethods.StopPlateFinEngine(this._engine, myReason);
+        }
+
+        /// <summary>
+        /// This engine has no tube layout, so callers always get null.
+        /// </summary>
+        public virtual IEDRTubeLayout TubeLayout
+        {
+            get =>
+                null;
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        {
+            // True comes from the public Dispose; false takes the FinalizeEngine path.
+            if (A_0)
+            {
+                this.ReleaseEngine();
+            }
+            else
+            {
+                this.FinalizeEngine();
+            }
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,57 @@
+namespace UnmanagedEngineWrapper
+{
+    using System;
+    using System.Runtime.ExceptionServices;
+    using System.Runtime.InteropServices;
+
+    /// <summary>
+    /// Owns a loaded native library handle and frees it on disposal.
+    /// </summary>
+    public class PROPSWrapper : IDisposable
+    {
+        private unsafe HINSTANCE__* _handle;
+
+        private unsafe void FreePROPSLibrary()
+        {
+            HINSTANCE__* handle = this._handle;
+            if (((handle != null) ? 1 : 0) != 0)
+            {
+                NativeMethods.FreeLibrary(handle);
+                // Clearing the handle makes later calls skip FreeLibrary, so the library is freed
+                // only once.
+                this._handle = null;
+            }
+        }
+
+        private unsafe void FinalizePROPSLibrary()
+        {
+            HINSTANCE__* handle = this._handle;
+            if (((handle != null) ? 1 : 0) != 0)
+            {
+                NativeMethods.FreeLibrary(handle);
+                this._handle = null;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        {
+            // True frees the library from Dispose; false takes the finalizer path. Both paths free
+            // the handle the same way.
+            if (A_0)
+            {
+                this.FreePROPSLibrary();
+            }
+            else
+            {
+                this.FinalizePROPSLibrary();
+            }
+        }
+
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}
