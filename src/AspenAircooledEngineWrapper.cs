@@ -9,6 +9,33 @@ namespace UnmanagedEngineWrapper
     {
         private unsafe CAcolEngine* _engine;
 
+        public unsafe AspenAircooledEngineWrapper()
+        {
+            this._engine = NativeMethods.CreateAcol();
+        }
+
+        ~AspenAircooledEngineWrapper()
+        {
+            this.Dispose(false);
+        }
+
+        private unsafe void ReleaseEngine()
+        {
+            CAcolEngine* engine = this._engine;
+            if (((engine != null) ? 1 : 0) != 0)
+            {
+                NativeMethods.DeleteAcol(engine);
+                // Clearing the pointer makes later calls skip DeleteAcol, so the engine is freed
+                // only once.
+                this._engine = null;
+            }
+        }
+
+        private void FinalizeEngine()
+        {
+            this.ReleaseEngine();
+        }
+
         public virtual unsafe void Execute(IEDRMonitor monitor)
         {
             ManagedMonitor monitor2 = null;

@@ -9,6 +9,33 @@ namespace UnmanagedEngineWrapper
     {
         private unsafe CCoilWoundEngine* _engine;
 
+        public unsafe AspenCoilWoundEngineWrapper()
+        {
+            this._engine = NativeMethods.CreateCoilWoundEngine();
+        }
+
+        ~AspenCoilWoundEngineWrapper()
+        {
+            this.Dispose(false);
+        }
+
+        private unsafe void ReleaseEngine()
+        {
+            CCoilWoundEngine* engine = this._engine;
+            if (((engine != null) ? 1 : 0) != 0)
+            {
+                NativeMethods.DeleteCoilWoundEngine(engine);
+                // Clearing the pointer makes later calls skip DeleteCoilWoundEngine, so the engine is freed
+                // only once.
+                this._engine = null;
+            }
+        }
+
+        private void FinalizeEngine()
+        {
+            this.ReleaseEngine();
+        }
+
         /// <summary>
         /// Findex selects the native function. FInputData goes through ProcessInputValues into a
         /// native store, and the accessor's result is returned as a variant.

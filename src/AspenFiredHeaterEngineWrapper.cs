@@ -9,6 +9,33 @@ namespace UnmanagedEngineWrapper
     {
         private unsafe CFireEngine* _engine;
 
+        public unsafe AspenFiredHeaterEngineWrapper()
+        {
+            this._engine = NativeMethods.CreateFiredHeaterEngine();
+        }
+
+        ~AspenFiredHeaterEngineWrapper()
+        {
+            this.Dispose(false);
+        }
+
+        private unsafe void ReleaseEngine()
+        {
+            CFireEngine* engine = this._engine;
+            if (((engine != null) ? 1 : 0) != 0)
+            {
+                NativeMethods.DeleteFiredHeaterEngine(engine);
+                // Clearing the pointer makes later calls skip DeleteFiredHeaterEngine, so the engine is freed
+                // only once.
+                this._engine = null;
+            }
+        }
+
+        private void FinalizeEngine()
+        {
+            this.ReleaseEngine();
+        }
+
         /// <summary>
         /// Findex selects the native function. FInputData goes through ProcessInputValues into a
         /// native store, and the accessor's result is returned as a variant.

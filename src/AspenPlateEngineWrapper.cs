@@ -9,6 +9,33 @@ namespace UnmanagedEngineWrapper
     {
         private unsafe CPlateEngine* _engine;
 
+        public unsafe AspenPlateEngineWrapper()
+        {
+            this._engine = NativeMethods.CreatePlateEngine();
+        }
+
+        ~AspenPlateEngineWrapper()
+        {
+            this.Dispose(false);
+        }
+
+        private unsafe void ReleaseEngine()
+        {
+            CPlateEngine* engine = this._engine;
+            if (((engine != null) ? 1 : 0) != 0)
+            {
+                NativeMethods.DeletePlateEngine(engine);
+                // Clearing the pointer makes later calls skip DeletePlateEngine, so the engine is freed
+                // only once.
+                this._engine = null;
+            }
+        }
+
+        private void FinalizeEngine()
+        {
+            this.ReleaseEngine();
+        }
+
         /// <summary>
         /// Findex selects the native function. FInputData goes through ProcessInputValues into a
         /// native store, and the accessor's result is returned as a variant.

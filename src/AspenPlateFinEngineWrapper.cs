@@ -9,6 +9,33 @@ namespace UnmanagedEngineWrapper
     {
         private unsafe CPlateFinEngine* _engine;
 
+        public unsafe AspenPlateFinEngineWrapper()
+        {
+            this._engine = NativeMethods.CreatePlateFinEngine();
+        }
+
+        ~AspenPlateFinEngineWrapper()
+        {
+            this.Dispose(false);
+        }
+
+        private unsafe void ReleaseEngine()
+        {
+            CPlateFinEngine* engine = this._engine;
+            if (((engine != null) ? 1 : 0) != 0)
+            {
+                NativeMethods.DeletePlateFinEngine(engine);
+                // Clearing the pointer makes later calls skip DeletePlateFinEngine, so the engine is freed
+                // only once.
+                this._engine = null;
+            }
+        }
+
+        private void FinalizeEngine()
+        {
+            this.ReleaseEngine();
+        }
+
         /// <summary>
         /// Findex selects the native function. FInputData goes through ProcessInputValues into a
         /// native store, and the accessor's result is returned as a variant.

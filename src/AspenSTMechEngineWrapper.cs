@@ -9,6 +9,33 @@ namespace UnmanagedEngineWrapper
     {
         private unsafe CTeamsEngine* _engine;
 
+        public unsafe AspenSTMechEngineWrapper()
+        {
+            this._engine = NativeMethods.CreateTeamsEngine();
+        }
+
+        ~AspenSTMechEngineWrapper()
+        {
+            this.Dispose(false);
+        }
+
+        private unsafe void ReleaseEngine()
+        {
+            CTeamsEngine* engine = this._engine;
+            if (((engine != null) ? 1 : 0) != 0)
+            {
+                NativeMethods.DeleteTeamsEngine(engine);
+                // Clearing the pointer makes later calls skip DeleteTeamsEngine, so the engine is freed
+                // only once.
+                this._engine = null;
+            }
+        }
+
+        private void FinalizeEngine()
+        {
+            this.ReleaseEngine();
+        }
+
         public virtual unsafe void Execute(IEDRMonitor monitor)
         {
             ManagedMonitor monitor2 = null;

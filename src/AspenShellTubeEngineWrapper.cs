@@ -9,6 +9,33 @@ namespace UnmanagedEngineWrapper
     {
         private unsafe CTascEngine* _engine;
 
+        public unsafe AspenShellTubeEngineWrapper()
+        {
+            this._engine = NativeMethods.CreateTASCEngine();
+        }
+
+        ~AspenShellTubeEngineWrapper()
+        {
+            this.Dispose(false);
+        }
+
+        private unsafe void ReleaseEngine()
+        {
+            CTascEngine* engine = this._engine;
+            if (((engine != null) ? 1 : 0) != 0)
+            {
+                NativeMethods.DeleteTASCEngine(engine);
+                // Clearing the pointer makes later calls skip DeleteTASCEngine, so the engine is freed
+                // only once.
+                this._engine = null;
+            }
+        }
+
+        private void FinalizeEngine()
+        {
+            this.ReleaseEngine();
+        }
+
         public virtual unsafe void Execute(IEDRMonitor monitor)
         {
             ManagedMonitor monitor2 = null;

@@ -11,6 +11,16 @@ namespace UnmanagedEngineWrapper
     {
         private unsafe HINSTANCE__* _handle;
 
+        public unsafe ENSEAWrapper()
+        {
+            this._handle = NativeMethods.LoadLibrary("ENSEA");
+        }
+
+        ~ENSEAWrapper()
+        {
+            this.Dispose(false);
+        }
+
         private unsafe void FreeENSEALibrary()
         {
             HINSTANCE__* handle = this._handle;

@@ -11,6 +11,16 @@ namespace UnmanagedEngineWrapper
     {
         private unsafe HINSTANCE__* _handle;
 
+        public unsafe METALSWrapper()
+        {
+            this._handle = NativeMethods.LoadLibrary("METALS");
+        }
+
+        ~METALSWrapper()
+        {
+            this.Dispose(false);
+        }
+
         private unsafe void FreeMETALSLibrary()
         {
             HINSTANCE__* handle = this._handle;

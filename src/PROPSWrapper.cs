@@ -11,6 +11,16 @@ namespace UnmanagedEngineWrapper
     {
         private unsafe HINSTANCE__* _handle;
 
+        public unsafe PROPSWrapper()
+        {
+            this._handle = NativeMethods.LoadLibrary("PROPS");
+        }
+
+        ~PROPSWrapper()
+        {
+            this.Dispose(false);
+        }
+
         private unsafe void FreePROPSLibrary()
         {
             HINSTANCE__* handle = this._handle;

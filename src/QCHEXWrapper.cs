@@ -11,6 +11,16 @@ namespace UnmanagedEngineWrapper
     {
         private unsafe HINSTANCE__* _handle;
 
+        public unsafe QCHEXWrapper()
+        {
+            this._handle = NativeMethods.LoadLibrary("QCHEX");
+        }
+
+        ~QCHEXWrapper()
+        {
+            this.Dispose(false);
+        }
+
         private unsafe void FreeQCHEXLibrary()
         {
             HINSTANCE__* handle = this._handle;

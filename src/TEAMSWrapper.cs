@@ -11,6 +11,16 @@ namespace UnmanagedEngineWrapper
     {
         private unsafe HINSTANCE__* _handle;
 
+        public unsafe TEAMSWrapper()
+        {
+            this._handle = NativeMethods.LoadLibrary("TEAMS");
+        }
+
+        ~TEAMSWrapper()
+        {
+            this.Dispose(false);
+        }
+
         private unsafe void FreeTEAMSLibrary()
         {
             HINSTANCE__* handle = this._handle;
