@@ -91,10 +91,10 @@ namespace UnmanagedEngineWrapper
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // True comes from the public Dispose; false takes the FinalizeEngine path.
-            if (A_0)
+            if (disposing)
             {
                 this.ReleaseEngine();
             }

@@ -44,11 +44,11 @@ namespace UnmanagedEngineWrapper
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // True frees the library from Dispose; false takes the finalizer path. Both paths free
             // the handle the same way.
-            if (A_0)
+            if (disposing)
             {
                 this.FreePROPSLibrary();
             }
