@@ -22,7 +22,7 @@ namespace UnmanagedEngineWrapper
         private unsafe void ReleaseEngine()
         {
             CAcolEngine* engine = this._engine;
-            if (((engine != null) ? 1 : 0) != 0)
+            if (engine != null)
             {
                 NativeMethods.DeleteAcol(engine);
                 // Clearing the pointer makes later calls skip DeleteAcol, so the engine is freed
@@ -64,7 +64,7 @@ namespace UnmanagedEngineWrapper
         {
             CAcolEngine* engine = this._engine;
             // Shutdown does nothing when no native engine is held.
-            if (((engine != null) ? 1 : 0) != 0)
+            if (engine != null)
             {
                 NativeMethods.ShutdownAcol(engine);
             }

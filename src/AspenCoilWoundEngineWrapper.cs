@@ -22,7 +22,7 @@ namespace UnmanagedEngineWrapper
         private unsafe void ReleaseEngine()
         {
             CCoilWoundEngine* engine = this._engine;
-            if (((engine != null) ? 1 : 0) != 0)
+            if (engine != null)
             {
                 NativeMethods.DeleteCoilWoundEngine(engine);
                 // Clearing the pointer makes later calls skip DeleteCoilWoundEngine, so the engine is freed
@@ -49,7 +49,7 @@ namespace UnmanagedEngineWrapper
             bool flag = false;
             try
             {
-                if (((store != null) ? 1 : 0) != 0)
+                if (store != null)
                 {
                     storePtr = NativeMethods.VariantToNetStorage(store);
                     flag = true;
@@ -99,7 +99,7 @@ namespace UnmanagedEngineWrapper
         {
             // Shutdown is skipped when the engine pointer is null.
             CCoilWoundEngine* engine = this._engine;
-            if (((engine != null) ? 1 : 0) != 0)
+            if (engine != null)
             {
                 NativeMethods.ShutdownCoilWoundEngine(engine);
             }

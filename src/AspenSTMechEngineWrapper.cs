@@ -22,7 +22,7 @@ namespace UnmanagedEngineWrapper
         private unsafe void ReleaseEngine()
         {
             CTeamsEngine* engine = this._engine;
-            if (((engine != null) ? 1 : 0) != 0)
+            if (engine != null)
             {
                 NativeMethods.DeleteTeamsEngine(engine);
                 // Clearing the pointer makes later calls skip DeleteTeamsEngine, so the engine is freed
@@ -64,7 +64,7 @@ namespace UnmanagedEngineWrapper
         {
             // Shutdown does nothing when no native engine is held.
             CTeamsEngine* engine = this._engine;
-            if (((engine != null) ? 1 : 0) != 0)
+            if (engine != null)
             {
                 NativeMethods.ShutdownTeamsEngine(engine);
             }

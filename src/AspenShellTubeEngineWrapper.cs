@@ -22,7 +22,7 @@ namespace UnmanagedEngineWrapper
         private unsafe void ReleaseEngine()
         {
             CTascEngine* engine = this._engine;
-            if (((engine != null) ? 1 : 0) != 0)
+            if (engine != null)
             {
                 NativeMethods.DeleteTASCEngine(engine);
                 // Clearing the pointer makes later calls skip DeleteTASCEngine, so the engine is freed
@@ -64,7 +64,7 @@ namespace UnmanagedEngineWrapper
         {
             // Shutdown does nothing when no native engine is held.
             CTascEngine* engine = this._engine;
-            if (((engine != null) ? 1 : 0) != 0)
+            if (engine != null)
             {
                 NativeMethods.ShutdownTASCEngine(engine);
             }

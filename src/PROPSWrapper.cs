@@ -24,7 +24,7 @@ namespace UnmanagedEngineWrapper
         private unsafe void FreePROPSLibrary()
         {
             HINSTANCE__* handle = this._handle;
-            if (((handle != null) ? 1 : 0) != 0)
+            if (handle != null)
             {
                 NativeMethods.FreeLibrary(handle);
                 // Clearing the handle makes later calls skip FreeLibrary, so the library is freed
@@ -36,7 +36,7 @@ namespace UnmanagedEngineWrapper
         private unsafe void FinalizePROPSLibrary()
         {
             HINSTANCE__* handle = this._handle;
-            if (((handle != null) ? 1 : 0) != 0)
+            if (handle != null)
             {
                 NativeMethods.FreeLibrary(handle);
                 this._handle = null;
