@@ -75,13 +75,11 @@ namespace UnmanagedEngineWrapper
 
         public virtual unsafe void Execute(IEDRMonitor monitor)
         {
-            ManagedMonitor monitor2 = null;
             // The monitor wrapper is disposed once, whether the native run returns or throws.
-            ManagedMonitor monitor3 = new ManagedMonitor(monitor);
+            ManagedMonitor managedMonitor = new ManagedMonitor(monitor);
             bool flag = false;
             try
             {
-                monitor2 = monitor3;
                 NativeMethods.ExecuteCoilWoundEngine(this._engine);
                 flag = true;
             }
@@ -89,10 +87,10 @@ namespace UnmanagedEngineWrapper
             {
                 if (!flag)
                 {
-                    ((IDisposable) monitor2).Dispose();
+                    ((IDisposable) managedMonitor).Dispose();
                 }
             }
-            ((IDisposable) monitor2).Dispose();
+            ((IDisposable) managedMonitor).Dispose();
         }
 
         public virtual unsafe void Shutdown()

@@ -38,15 +38,13 @@ namespace UnmanagedEngineWrapper
 
         public virtual unsafe void Execute(IEDRMonitor monitor)
         {
-            ManagedMonitor monitor2 = null;
             // The wrapper around the caller's monitor is disposed exactly once. The finally block
             // disposes it if the native run throws; otherwise it is disposed after the run
             // returns.
-            ManagedMonitor monitor3 = new ManagedMonitor(monitor);
+            ManagedMonitor managedMonitor = new ManagedMonitor(monitor);
             bool flag = false;
             try
             {
-                monitor2 = monitor3;
                 NativeMethods.ExecuteTASCEngine(this._engine);
                 flag = true;
             }
@@ -54,10 +52,10 @@ namespace UnmanagedEngineWrapper
             {
                 if (!flag)
                 {
-                    ((IDisposable) monitor2).Dispose();
+                    ((IDisposable) managedMonitor).Dispose();
                 }
             }
-            ((IDisposable) monitor2).Dispose();
+            ((IDisposable) managedMonitor).Dispose();
         }
 
         public virtual unsafe void Shutdown()
