@@ -66,7 +66,7 @@ namespace UnmanagedEngineWrapper
             {
                 if (!flag)
                 {
-                    NativeMethods.delete((void*) store, 8UL);
+                    NativeMethods.delete(store, 8UL);
                 }
             }
             NativeMethods.ProcessInputValues(storePtr, FInputData);
