@@ -3,7 +3,6 @@ namespace UnmanagedEngineWrapper
     using global::ATVInterfacesVB;
     using System;
     using System.Linq;
-    using System.Reflection;
     using System.Runtime.InteropServices;
 
     // The native engines, opaque to the wrappers.
